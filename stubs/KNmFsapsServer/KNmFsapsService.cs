@@ -74,9 +74,14 @@ namespace KNmFsapsServer
             return Encoding.UTF8.GetBytes(writer.ToString());
         }
 
+        static string Quote(string name)
+        {
+            return "\"" + name + "\"";
+        }
+
         static string SelectAll(string provider)
         {
-            return "SELECT * FROM \"" + provider + "\"";
+            return "SELECT * FROM " + Quote(provider);
         }
 
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
@@ -156,7 +161,7 @@ namespace KNmFsapsServer
             var delta = new DataTable();
             delta.ReadXml(new MemoryStream((byte[])Delta));
             var columns = delta.Columns.Cast<DataColumn>().ToList();
-            string sql = "INSERT INTO \"" + ProviderName + "\"(" + string.Join(", ", columns.Select(c => "\"" + c.ColumnName + "\"")) +
+            string sql = "INSERT INTO " + Quote(ProviderName) + "(" + string.Join(", ", columns.Select(c => Quote(c.ColumnName))) +
                 ") VALUES(" + string.Join(", ", columns.Select(c => "@p" + c.Ordinal)) + ")";
             var errors = new List<string>();
             foreach (DataRow row in delta.Rows)
