@@ -45,9 +45,15 @@ namespace KNmFsapsBD.Tests
         }
     }
 
-    public class KNmFsapsTests : IClassFixture<ServerHost>
+    public class KNmFsapsTests : IClassFixture<ServerHost>, IDisposable
     {
         readonly KNmFsaps server = ServerHost.Connect(ServerHost.Address);
+
+        /// <summary>Ends the session: Mono's host serves ten at a time.</summary>
+        public void Dispose()
+        {
+            server.Dispose();
+        }
 
         static DataTable Read(object packet)
         {
@@ -56,7 +62,7 @@ namespace KNmFsapsBD.Tests
             return table;
         }
 
-        static byte[] Packet(string name, params object[][] rows)
+        internal static byte[] Packet(string name, params object[][] rows)
         {
             var table = new DataTable(name);
             table.Columns.Add("a", typeof(long));
