@@ -17,16 +17,16 @@ namespace KNmFsapsBD
     public class KNmFsaps : IComAppServer , Midas.IAppServer, IDisposable
     {
          /// <summary>
-         /// Replaced on every Set_Appserver and InicializaServer call; the old channel is not
-         /// closed there, only Dispose closes the current one.
+         /// Replaced on every Set_Appserver and InicializaServer call, which abort the old channel
+         /// when it has faulted; Dispose closes the current one.
          /// </summary>
          private ServiceReference.IKNmFsapsWCF com;
          
          
         /// <summary>
         /// Returns DBNull.Value instead of null so a COM caller gets an empty variant. A
-        /// communication or timeout failure reconnects, logs in again and retries once; a second
-        /// failure is not caught here.
+        /// communication failure reconnects, logs in again and retries once; a second failure is
+        /// not caught here. A timeout reconnects and logs in again, but reports the failure.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName,object Delta,int MaxErrors,out int ErrorCount,ref object OwnerData) 
         {
@@ -58,12 +58,9 @@ namespace KNmFsapsBD
             }
             catch (TimeoutException Ex)
             {
+                // The server may still be applying the delta, so it is not sent again.
                 InicializaServer();
-                object rs = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (rs == null)
-                    return DBNull.Value;
-                else
-                    return rs;
+                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -318,6 +315,8 @@ namespace KNmFsapsBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null && ((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                ((System.ServiceModel.IClientChannel)com).Abort();
 
             ServiceWrapper<ServiceReference.IKNmFsapsWCF> channel =
                     new ServiceWrapper<ServiceReference.IKNmFsapsWCF>(valueA, valueB);
@@ -543,9 +542,9 @@ namespace KNmFsapsBD
         }
         
         /// <summary>
-        /// Communication and timeout failures reconnect, log in again and rerun the statement once;
-        /// the retry repeats the cast, since locals from the try block are not in scope in the
-        /// catch.
+        /// A communication failure reconnects, logs in again and reruns the statement once; the
+        /// retry repeats the cast, since locals from the try block are not in scope in the catch.
+        /// A timeout reconnects and logs in again, but reports the failure instead of rerunning.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -572,12 +571,9 @@ namespace KNmFsapsBD
             }
             catch (TimeoutException AEX)
             {
+                // The server may still be running the statement, so it is not sent again.
                 InicializaServer();
-                object[] pData = (object[])pDataIN;
-                object[] pDataOUT2;
-                int pRes = com.EjecutarSQL(pData, out pDataOUT2, out pStError);
-                pDataOUT = pDataOUT2;
-                return pRes;
+                throw new System.Runtime.InteropServices.COMException(AEX.GetType().FullName + "  " + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
