@@ -44,7 +44,7 @@ namespace KNmFsapsBD
                 // server chose.
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException DEC)
+            catch (CommunicationException)
             {
                 // Reconnects to the stored endpoint and replays the last login before the single
                 // retry; if that login returns 1, the COMException from InicializaServer reaches
@@ -56,11 +56,11 @@ namespace KNmFsapsBD
                 else
                     return rs;
             }
-            catch (TimeoutException Ex)
+            catch (TimeoutException ex)
             {
                 // The server may still be applying the delta, so it is not sent again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(Ex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -106,14 +106,14 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException DEC)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref PArray, ref OwnerData);
                 Params = "";
                 return rs;
             }
-            catch (TimeoutException Ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object rs = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref PArray, ref OwnerData);
@@ -146,22 +146,22 @@ namespace KNmFsapsBD
             {
                 return  com.AS_DataRequest(ProviderName, Datos);
             }
-            catch (FaultException Fault) //Excepciones controladas que vienen del servidor
+            catch (FaultException fault) //Excepciones controladas que vienen del servidor
             {
-                throw new System.Runtime.InteropServices.COMException(Fault.Message);
+                throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException Dex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 // Only a communication failure is retried; a timeout is reported to the caller
                 // with the inactivity text.
                 return  com.AS_DataRequest(ProviderName, Datos);
             }
-            catch (TimeoutException DEx)
+            catch (TimeoutException ex)
             {
                 // The type name is joined to the fixed inactivity message, not to the exception's
                 // own text.
-                throw new System.Runtime.InteropServices.COMException(DEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -179,14 +179,14 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException DEx)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
             }
-            catch (TimeoutException DEexx)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(DEexx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -203,14 +203,14 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException Dex)
+            catch (CommunicationException)
             {
                 InicializaServer(); 
                 return com.AS_GetParams(ProviderName, ref OwnerData);
             }
-            catch (TimeoutException DExs)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(DExs.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -227,14 +227,14 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException Ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
-            catch (TimeoutException dx)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(dx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -251,15 +251,15 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException dex)
+            catch (CommunicationException ex)
             {
                 // Execute never reconnects; a dropped channel is reported with the exception's own
                 // message.
-                throw new System.Runtime.InteropServices.COMException(dex.Message);
+                throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (TimeoutException Dex)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(Dex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -348,16 +348,16 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException DEx)
+            catch (CommunicationException ex)
             {
                  p_data_out = (object)0;
-                 p_txtError = DEx.Message;
+                 p_txtError = ex.Message;
                 return 0;
             }
-            catch (TimeoutException Dfd)
+            catch (TimeoutException ex)
             {
                  p_data_out = (object)0;
-                 p_txtError = Dfd.Message;
+                 p_txtError = ex.Message;
                 return 0;
             }
             catch (Exception e)//Excepciones del servidor no controladas 
@@ -389,17 +389,17 @@ namespace KNmFsapsBD
                 pDataOUT = pDataOUTarr;
                 return IRn;
             }
-            catch (FaultException Fault) //Excepciones controladas que vienen del servidor
+            catch (FaultException fault) //Excepciones controladas que vienen del servidor
             {
-                throw new System.Runtime.InteropServices.COMException(Fault.Message);
+                throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException Dex)
+            catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(Dex.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException DEx)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(DEx.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -421,9 +421,9 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException Dex)
+            catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(Dex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException DEX)
             {
@@ -445,13 +445,13 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException GDEX)
+            catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(GDEX.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException DGEx)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(DGEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -476,13 +476,13 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException dEX)
+            catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(dEX.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException deX)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(deX.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -502,13 +502,13 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException dEx)
+            catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(dEx.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException Dex)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(Dex.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -527,13 +527,13 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException DAEX)
+            catch (CommunicationException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(DAEX.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException ADEX)
+            catch (TimeoutException ex)
             {
-                throw new System.Runtime.InteropServices.COMException(ADEX.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
@@ -560,7 +560,7 @@ namespace KNmFsapsBD
             {
                 throw new System.Runtime.InteropServices.COMException(fault.Message);
             }
-            catch (CommunicationException dex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] pData = (object[])pDataIN;
@@ -569,11 +569,11 @@ namespace KNmFsapsBD
                 pDataOUT = pDataOUT2;
                 return pRes;
             }
-            catch (TimeoutException AEX)
+            catch (TimeoutException ex)
             {
                 // The server may still be running the statement, so it is not sent again.
                 InicializaServer();
-                throw new System.Runtime.InteropServices.COMException(AEX.GetType().FullName + "  " + Message);
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)//Excepciones del servidor no controladas 
             {
