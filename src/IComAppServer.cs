@@ -11,7 +11,7 @@ namespace KNmFsapsBD
      [Guid("9DF901BB-1FE0-421A-AA98-30DEA759ACE7")]
     public interface IComAppServer 
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string baseAddress, string serviceName);
         /// <summary>
         /// Returns the server result code; 1 counts as a failed login when the client reconnects.
         /// </summary>

@@ -284,8 +284,8 @@ namespace KNmFsapsBD
         /// Endpoint arguments from the last Set_Appserver, reused by InicializaServer to rebuild
         /// the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_baseAddress;
+        string g_serviceName;
 
         public KNmFsaps()
         {
@@ -297,7 +297,7 @@ namespace KNmFsapsBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_baseAddress, g_serviceName);
             // ProgramLogin swallows communication and timeout errors and returns 0, so a reconnect
             // whose login also fails on the network is not reported here; the retried call then
             // fails instead.
@@ -311,15 +311,15 @@ namespace KNmFsapsBD
         /// Saves the arguments before building the channel so a later reconnect can rebuild it the
         /// same way.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string baseAddress, string serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_baseAddress = baseAddress;
+            g_serviceName = serviceName;
             if (com != null && ((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
                 ((System.ServiceModel.IClientChannel)com).Abort();
 
             ServiceWrapper<ServiceReference.IKNmFsapsWCF> channel =
-                    new ServiceWrapper<ServiceReference.IKNmFsapsWCF>(valueA, valueB);
+                    new ServiceWrapper<ServiceReference.IKNmFsapsWCF>(baseAddress, serviceName);
                 com = channel.Channel; 
         }
 

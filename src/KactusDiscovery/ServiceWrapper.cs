@@ -4,17 +4,17 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens a channel of contract T to the service named valueB on the application server whose
-    /// base address is valueA, over net.tcp without transport security.
+    /// Opens a channel of contract T to the service serviceName on the application server at
+    /// baseAddress, over net.tcp without transport security.
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel { get; private set; }
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string baseAddress, string serviceName)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress(new Uri(new Uri(valueA), valueB)));
+                new EndpointAddress(new Uri(new Uri(baseAddress), serviceName)));
             Channel = factory.CreateChannel();
         }
     }
