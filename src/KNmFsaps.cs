@@ -301,8 +301,8 @@ namespace KNmFsapsBD
             // ProgramLogin swallows communication and timeout errors and returns 0, so a reconnect
             // whose login also fails on the network is not reported here; the retried call then
             // fails instead.
-            int DLogin = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
-            if (DLogin == 1)
+            int loginResult = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
+            if (loginResult == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
@@ -318,9 +318,7 @@ namespace KNmFsapsBD
             if (com != null && ((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
                 ((System.ServiceModel.IClientChannel)com).Abort();
 
-            ServiceWrapper<ServiceReference.IKNmFsapsWCF> channel =
-                    new ServiceWrapper<ServiceReference.IKNmFsapsWCF>(baseAddress, serviceName);
-                com = channel.Channel; 
+            com = new ServiceWrapper<ServiceReference.IKNmFsapsWCF>(baseAddress, serviceName).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -336,11 +334,10 @@ namespace KNmFsapsBD
             try
             {
                 g_data_in = p_data_in;
+                object[] DOUT;
                 // The input must be an object[]; anything else throws InvalidCastException, which
                 // the general catch turns into a COMException.
-                object[] DIN = (Object[])p_data_in;
-                object[] DOUT;
-                int IRes = com.ProgramLogin(DIN, out DOUT, out p_txtError);
+                int IRes = com.ProgramLogin((object[])p_data_in, out DOUT, out p_txtError);
                 p_data_out = DOUT;
                 return IRes;
             }
@@ -350,13 +347,13 @@ namespace KNmFsapsBD
             }
             catch (CommunicationException ex)
             {
-                 p_data_out = (object)0;
+                 p_data_out = 0;
                  p_txtError = ex.Message;
                 return 0;
             }
             catch (TimeoutException ex)
             {
-                 p_data_out = (object)0;
+                 p_data_out = 0;
                  p_txtError = ex.Message;
                 return 0;
             }
@@ -385,9 +382,9 @@ namespace KNmFsapsBD
             try
             {
                 object[] pDataOUTarr;
-                int IRn =  com.Generic(pData ,out pDataOUTarr);
+                int IRes =  com.Generic(pData ,out pDataOUTarr);
                 pDataOUT = pDataOUTarr;
-                return IRn;
+                return IRes;
             }
             catch (FaultException fault) //Excepciones controladas que vienen del servidor
             {
@@ -467,9 +464,8 @@ namespace KNmFsapsBD
         {
             try
             {
-                object[] pArrPrograma2 = (object[])pArrPrograma;
                 object[] pDataOUT2;
-                com.BuscarPathProgramaArreglo(pArrPrograma2, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT2);
                 pDataOUT = pDataOUT2;
             }
             catch (FaultException fault) //Excepciones controladas que vienen del servidor
@@ -494,9 +490,7 @@ namespace KNmFsapsBD
         {
             try
             {
-                object[] pData = (object[])pDataIN ;
-                int pRes = com.GenerarRMT(pData);
-                return pRes;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fault) //Excepciones controladas que vienen del servidor
             {
@@ -520,8 +514,7 @@ namespace KNmFsapsBD
         {
             try
             {
-                object[] pData = (object[])pDataIN;
-                com.AsignaEmpresa(pData);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException fault) //Excepciones controladas que vienen del servidor
             {
@@ -550,9 +543,8 @@ namespace KNmFsapsBD
         {
             try
             {
-                object[] pData = (object[]) pDataIN ;
                 object[] pDataOUT2;
-                int pRes = com.EjecutarSQL(pData, out pDataOUT2, out pStError);
+                int pRes = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return pRes;
             }
@@ -563,9 +555,8 @@ namespace KNmFsapsBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] pData = (object[])pDataIN;
                 object[] pDataOUT2;
-                int pRes = com.EjecutarSQL(pData, out pDataOUT2, out pStError);
+                int pRes = com.EjecutarSQL((object[])pDataIN, out pDataOUT2, out pStError);
                 pDataOUT = pDataOUT2;
                 return pRes;
             }
