@@ -535,8 +535,7 @@ namespace KNmFsapsBD
         }
         
         /// <summary>
-        /// A communication failure reconnects, logs in again and reruns the statement once; the
-        /// retry repeats the cast, since locals from the try block are not in scope in the catch.
+        /// A communication failure reconnects, logs in again and reruns the statement once.
         /// A timeout reconnects and logs in again, but reports the failure instead of rerunning.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
